@@ -279,7 +279,7 @@ namespace NetworkInfo
           AdapterSpeed = device.adapterList[adapterIndex].speed;
           AdapterBandwidth = device.adapterList[adapterIndex].bandwidth;
           ConnectionType = device.adapterList[adapterIndex].type.ToString();
-          if (device.adapterList[adapterIndex].type == AdapterType.W_LAN)
+          if (device.adapterList[adapterIndex].type == AdapterType.WIRELESS)
           {
             WirelessName = device.adapterList[adapterIndex].wireless.name;
             int strength = 0;

@@ -65,7 +65,7 @@ namespace NetworkInfo
       return network1.Equals(network2);
     }
 
-    public static bool IsInSameSubnet(string address, string address2, string subnetMask)
+    public static bool IsInSameSubnet(this string address, string address2, string subnetMask)
     {
       IPAddress ip1 = IPAddress.Parse(address);
       IPAddress ip2 = IPAddress.Parse(address2);

@@ -260,7 +260,7 @@ namespace NetworkInfo
                         // The display name comes from a resource keyed "Network" plus the adapter
                         // type, and the SSID is added for wireless adapters that report one.
                         String netwName = ResourceExtension.GetResource("Network" + adptr.type.ToString());
-                        if ((adptr.type == AdapterType.ADAPTER_TYPE_WIRELESS) && (adptr.wireless != null) && (!String.IsNullOrEmpty(adptr.wireless.ssid)))
+                        if ((adptr.type == AdapterType.WIRELESS) && (adptr.wireless != null) && (!String.IsNullOrEmpty(adptr.wireless.ssid)))
                         {
                             netwName = netwName + " " + adptr.wireless.ssid;
                         }

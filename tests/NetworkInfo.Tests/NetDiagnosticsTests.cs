@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using Xunit;
+using MD = ManagedDisco;
+using static NetworkInfo.Tests.SimulatedNetwork;
+
+namespace NetworkInfo.Tests
+{
+  /// <summary>
+  /// The jobs of NetDiagnostics, as a caller runs them. Under the test runner the entry assembly
+  /// holds no resources, so each text is its key.
+  /// </summary>
+  public class NetDiagnosticsTests
+  {
+    private readonly NetDiagnostics _diagnostics = new NetDiagnostics(false);
+    private readonly string _adapter = NewAdapterName();
+
+    private MD.Device Local(MD.Adapter adapter)
+    {
+      MD.Device local = Device("local", MD.DeviceType.COMPUTER, _adapter, adapter);
+      local.local = true;
+      local.softwareList = new[] { new MD.Software { type = MD.SoftwareType.ANTIVIRUS, description = "Defender" } };
+      return local;
+    }
+
+    private MD.Device[] Home()
+    {
+      return new[]
+      {
+        Local(Adapter(_adapter, "192.168.1.10")),
+        Device("router", MD.DeviceType.ROUTER, _adapter, Adapter("lan", "192.168.1.1")),
+        Device("internet", MD.DeviceType.INTERNET, _adapter, Adapter("wan", "203.0.113.1")),
+      };
+    }
+
+    private Network Scan(params MD.Device[] devices)
+    {
+      Write(devices);
+      Network network = _diagnostics.GetNetworkList().Single(n => n.Name == _adapter);
+      StartAndWait(_diagnostics, _adapter);
+      _diagnostics.BuildScanResults(network, DateTime.Now.Ticks);
+      return network;
+    }
+
+    private List<string> NotificationNames()
+    {
+      return _diagnostics.GetNotificationList(null, 0).Select(n => n.Name).ToList();
+    }
+
+    [Fact]
+    public void GetNetworkListNamesActiveAdapters()
+    {
+      string wired = NewAdapterName();
+      MD.Adapter wireless = Adapter(NewAdapterName(), "192.168.2.10", MD.AdapterType.WIRELESS);
+      wireless.wireless = new MD.Wireless { ssid = "HomeNet" };
+      MD.Adapter gateway = Adapter(NewAdapterName(), "192.168.3.10");
+      gateway.status = MD.AdapterStatus.ADAPTER_STATUS_IS_INTERNET_GATEWAY;
+      MD.Adapter down = Adapter(NewAdapterName(), "192.168.4.10");
+      down.status = MD.AdapterStatus.ADAPTER_STATUS_DOWN;
+      MD.Device local = Local(Adapter(wired, "192.168.1.10"));
+      local.adapterList = new[] { local.adapterList[0], wireless, gateway, down, Adapter("eth0", "10.0.0.2") };
+      Write(local);
+
+      List<Network> networks = _diagnostics.GetNetworkList();
+
+      Assert.Equal(new[] { "NetworkWIRED", "NetworkWIRELESS HomeNet", "NetworkWIRED 3", "eth0" }, networks.Select(n => n.DisplayName));
+      Assert.Equal(new[] { wired, "192.168.1.10", "255.255.255.0" }, new[] { networks[0].Name, networks[0].IPAddress, networks[0].SubnetMask });
+    }
+
+    [Fact]
+    public void StartFindsTheDevicesOfItsAdapter()
+    {
+      Write(Home().Concat(new[] { Device("elsewhere", MD.DeviceType.COMPUTER, NewAdapterName(), Adapter("x", "192.168.1.5")) }).ToArray());
+
+      StartAndWait(_diagnostics, _adapter);
+
+      Assert.Equal(3, _diagnostics.GetNetworkDeviceCount());
+    }
+
+    [Fact]
+    public void GetDeviceListXmlWritesTheDiscoveredDevices()
+    {
+      Write(Home());
+      StartAndWait(_diagnostics, _adapter);
+
+      XElement xml = XElement.Parse(_diagnostics.GetDeviceListXml(false));
+
+      Assert.Equal("3", xml.Element("DeviceList").Attribute("length").Value);
+      Assert.Equal(new[] { "local", "router", "internet" }, xml.Descendants("Device").Select(d => d.Element("guid").Value));
+      Assert.True(IPAddressExtensions.IsInSameSubnet(xml, IPAddress.Parse("203.0.113.9"), IPAddress.Parse("255.255.255.0")));
+    }
+
+    [Fact]
+    public void BuildScanResultsKeepsTheNetworksDevicesOnceEach()
+    {
+      Scan(Home().Concat(new[]
+      {
+        Device("router", MD.DeviceType.COMPUTER, _adapter, Adapter("lan", "192.168.1.1")),
+        Device("printer", MD.DeviceType.PRINTER, _adapter, Adapter("lan", "192.168.1.20")),
+        Device("printer", MD.DeviceType.COMPUTER, _adapter, Adapter("lan", "192.168.1.20")),
+        Device("far", MD.DeviceType.COMPUTER, _adapter, Adapter("lan", "10.0.0.5")),
+        Device("elsewhere", MD.DeviceType.COMPUTER, NewAdapterName(), Adapter("lan", "192.168.1.30")),
+      }).ToArray());
+
+      List<Device> devices = _diagnostics.GetDeviceList(null);
+
+      Assert.Equal(new[] { "local COMPUTER", "router ROUTER", "internet INTERNET", "printer PRINTER" },
+                   devices.Select(d => d.UniqueIdentifier + " " + d.Type));
+      Assert.Equal("192.168.1.10", devices[0].AdapterIPAddress);
+    }
+
+    [Fact]
+    public void BuildScanResultsWithoutNetworkGivesTheLocalDeviceAndNoNetwork()
+    {
+      Write(Home());
+
+      _diagnostics.BuildScanResults(null, DateTime.Now.Ticks);
+
+      Assert.Equal(new[] { "local" }, _diagnostics.GetDeviceList(null).Select(d => d.UniqueIdentifier));
+      Assert.Contains("NotificationNoNetwork", NotificationNames());
+    }
+
+    [Fact]
+    public void NotificationsOfAHealthyNetwork()
+    {
+      Scan(Home());
+
+      List<string> names = NotificationNames();
+
+      Assert.Contains("NotificationAntiVirus", names);
+      Assert.DoesNotContain("NotificationNoNetwork", names);
+      Assert.DoesNotContain("NotificationNoInternet", names);
+      Assert.DoesNotContain("NotificationNoRouter", names);
+      Assert.DoesNotContain("NotificationSelfAssignedIP", names);
+    }
+
+    [Fact]
+    public void NotificationsOfALoneSelfAssignedDevice()
+    {
+      MD.Adapter selfAssigned = Adapter(_adapter, "169.254.3.4");
+      selfAssigned.selfAssignedIp = true;
+      MD.Device lone = Local(selfAssigned);
+      lone.softwareList = null;
+      Scan(lone);
+
+      List<string> names = NotificationNames();
+
+      Assert.Contains("NotificationNoInternet", names);
+      Assert.Contains("NotificationNoRouter", names);
+      Assert.Contains("NotificationSelfAssignedIP", names);
+      Assert.DoesNotContain("NotificationAntiVirus", names);
+    }
+
+    [Fact]
+    public void ADeviceMissingSinceTheLastSavedScanIsOffline()
+    {
+      Scan(Home().Concat(new[] { Device("printer", MD.DeviceType.PRINTER, _adapter, Adapter("lan", "192.168.1.20")) }).ToArray());
+      _diagnostics.SaveResult();
+
+      Scan(Home());
+
+      Assert.Equal(new[] { "printer NotificationOffline" }, NotificationNames().Where(n => n.EndsWith("Offline")));
+    }
+
+    [Fact]
+    public void SaveResultThenLoadResultLastForTheSameNetwork()
+    {
+      Network network = Scan(Home());
+      string fileName = _diagnostics.SaveResult();
+
+      Result last = _diagnostics.LoadResultLast(network, DateTime.Now.Ticks);
+
+      Assert.Equal(new[] { "local", "router", "internet" }, last.DeviceList.Select(d => d.UniqueIdentifier));
+      Assert.Equal(_adapter, last.SelectedNetwork.Name);
+      Assert.Contains("<ResultId>", NetDiagnostics.LoadResultXml(fileName));
+      Assert.Null(_diagnostics.LoadResultLast(new Network(NewAdapterName()) { IPAddress = "192.168.1.10", SubnetMask = "255.255.255.0" }, DateTime.Now.Ticks));
+      Assert.Null(_diagnostics.LoadResultLast(network, long.Parse(fileName.Replace(".xml", ""))));
+    }
+  }
+}
