@@ -123,10 +123,24 @@ namespace NetworkInfo.Tests
       Assert.Contains("NotificationNoNetwork", NotificationNames());
     }
 
+    private MD.Device Laptop(int signalStrength, string radioType)
+    {
+      MD.Adapter adapter = Adapter("wlan", "192.168.1.30", MD.AdapterType.WIRELESS);
+      adapter.wireless = new MD.Wireless { signalStrength = signalStrength, radioType = radioType };
+      return Device("laptop", MD.DeviceType.COMPUTER, _adapter, adapter);
+    }
+
+    private MD.Device Nas(int bandwidth)
+    {
+      MD.Adapter adapter = Adapter("lan", "192.168.1.50");
+      adapter.bandwidth = bandwidth;
+      return Device("nas", MD.DeviceType.COMPUTER, _adapter, adapter);
+    }
+
     [Fact]
     public void NotificationsOfAHealthyNetwork()
     {
-      Scan(Home());
+      Scan(Home().Concat(new[] { Laptop(20, "802.11n"), Nas(10000000) }).ToArray());
 
       List<string> names = NotificationNames();
 
@@ -135,6 +149,22 @@ namespace NetworkInfo.Tests
       Assert.DoesNotContain("NotificationNoInternet", names);
       Assert.DoesNotContain("NotificationNoRouter", names);
       Assert.DoesNotContain("NotificationSelfAssignedIP", names);
+      Assert.DoesNotContain("NotificationSlowNetwork", names);
+      Assert.DoesNotContain("NotificationWirelessSignal", names);
+      Assert.DoesNotContain("NotificationWIFIOld", names);
+    }
+
+    [Fact]
+    public void NotificationsFromTheSettings()
+    {
+      Scan(Home().Concat(new[] { Laptop(19, "802.11b"), Nas(9999999) }).ToArray());
+
+      List<string> names = NotificationNames();
+
+      Assert.Contains("NotificationSlowNetwork", names);
+      Assert.Contains("NotificationWirelessSignal", names);
+      Assert.Contains("NotificationWIFIOld", names);
+      Assert.Contains("NotificationWIFISingleBand", names);
     }
 
     [Fact]
