@@ -111,9 +111,9 @@ namespace NetworkInfo
               if(string.IsNullOrEmpty(OperatingSystem) &&
                  OperatingSystemVendorName.ToUpper().Equals("MICROSOFT"))
               {
-                // The trailing space keeps "6.10" from matching "6.1"; any other "6." version
-                // falls through to Vista.
-                if(OperatingSystemVersion.StartsWith("6.1 "))
+                // Windows 7 reports versions such as 6.1.7600 and 6.1.7601; any other "6."
+                // version falls through to Vista.
+                if(OperatingSystemVersion.StartsWith("6.1"))
                 {
                   OperatingSystem = "Windows 7";
                 }

@@ -176,11 +176,15 @@ namespace NetworkInfo
         /// </summary>
         public NetDiagnostics(bool autoStart)
         {
-            // One Discovery instance is shared by every NetDiagnostics. The autoStart argument is
-            // not used.
+            // One Discovery instance is shared by every NetDiagnostics. With autoStart, discovery
+            // starts on the working network.
             if (_discovery == null)
             {
                 _discovery = new Discovery();
+            }
+            if (autoStart)
+            {
+                Start();
             }
         }
 
@@ -196,7 +200,7 @@ namespace NetworkInfo
 
         public void Dispose()
         {
-            // Only Start(adapterName) sets _isStarted. After Start() with no adapter, Dispose does
+            // Both Start() and Start(adapterName) set _isStarted. Before any start, Dispose does
             // not touch the discovery instance.
             if ((_discovery != null) && (_isStarted))
             {
@@ -209,6 +213,8 @@ namespace NetworkInfo
             Thread thread = new Thread(_discovery.StartDiscoveryNoNetwork);
             thread.SetApartmentState(ApartmentState.MTA);
             thread.Start();
+
+            _isStarted = true;
         }
 
         /// <summary>

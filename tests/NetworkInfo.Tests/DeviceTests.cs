@@ -27,15 +27,16 @@ namespace NetworkInfo.Tests
     }
 
     [Theory]
-    [InlineData("Linux", "Linux")]
-    [InlineData(null, "Windows Vista")]
-    public void OperatingSystemIsTheFirstEntryNamedFromItsVersion(string description, string expected)
+    [InlineData("Linux", "6.1.7601", "Linux")]
+    [InlineData(null, "6.1.7601", "Windows 7")]
+    [InlineData(null, "6.0.6002", "Windows Vista")]
+    public void OperatingSystemIsTheFirstEntryNamedFromItsVersion(string description, string version, string expected)
     {
       MD.Device device = Device("d", MD.DeviceType.COMPUTER, "a");
       device.softwareList = new[]
       {
         Software(MD.SoftwareType.ANTIVIRUS, "Defender", "Microsoft"),
-        Software(MD.SoftwareType.OPERATING_SYSTEM, description, "Microsoft", "6.0.6002"),
+        Software(MD.SoftwareType.OPERATING_SYSTEM, description, "Microsoft", version),
         Software(MD.SoftwareType.OPERATING_SYSTEM, "Other", "Other"),
       };
 

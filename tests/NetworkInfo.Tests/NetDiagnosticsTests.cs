@@ -40,7 +40,8 @@ namespace NetworkInfo.Tests
     {
       Write(devices);
       Network network = _diagnostics.GetNetworkList().Single(n => n.Name == _adapter);
-      StartAndWait(_diagnostics, _adapter);
+      _diagnostics.Start(_adapter);
+      WaitForDiscovery(_diagnostics);
       _diagnostics.BuildScanResults(network, DateTime.Now.Ticks);
       return network;
     }
@@ -75,16 +76,41 @@ namespace NetworkInfo.Tests
     {
       Write(Home().Concat(new[] { Device("elsewhere", MD.DeviceType.COMPUTER, NewAdapterName(), Adapter("x", "192.168.1.5")) }).ToArray());
 
-      StartAndWait(_diagnostics, _adapter);
+      _diagnostics.Start(_adapter);
 
+      Assert.True(WaitForDiscovery(_diagnostics));
       Assert.Equal(3, _diagnostics.GetNetworkDeviceCount());
+    }
+
+    [Fact]
+    public void StartWithoutAdapterFindsEveryDevice()
+    {
+      Write(Home().Concat(new[] { Device("elsewhere", MD.DeviceType.COMPUTER, NewAdapterName(), Adapter("x", "192.168.1.5")) }).ToArray());
+
+      _diagnostics.Start();
+
+      Assert.True(_diagnostics.IsStarted);
+      Assert.True(WaitForDiscovery(_diagnostics));
+      Assert.Equal(4, _diagnostics.GetNetworkDeviceCount());
+    }
+
+    [Fact]
+    public void AutoStartStartsDiscovery()
+    {
+      Write(Home());
+
+      NetDiagnostics diagnostics = new NetDiagnostics(true);
+
+      Assert.True(diagnostics.IsStarted);
+      Assert.True(WaitForDiscovery(diagnostics));
     }
 
     [Fact]
     public void GetDeviceListXmlWritesTheDiscoveredDevices()
     {
       Write(Home());
-      StartAndWait(_diagnostics, _adapter);
+      _diagnostics.Start(_adapter);
+      WaitForDiscovery(_diagnostics);
 
       XElement xml = XElement.Parse(_diagnostics.GetDeviceListXml(false));
 

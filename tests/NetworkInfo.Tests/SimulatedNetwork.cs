@@ -51,16 +51,20 @@ namespace NetworkInfo.Tests
 
     /// <summary>
     /// Discovery runs on its own thread and the stand-in keeps the last devices found, so this waits
-    /// until the devices found come from the last file written.
+    /// until the devices found come from the last file written, and says whether they did.
     /// </summary>
-    public static void StartAndWait(NetDiagnostics diagnostics, string adapterName)
+    public static bool WaitForDiscovery(NetDiagnostics diagnostics)
     {
-      diagnostics.Start(adapterName);
       DateTime until = DateTime.Now.AddSeconds(10);
-      while (!diagnostics.GetDeviceListXml(false).Contains(">" + _file + "</extension>") && DateTime.Now < until)
+      while (!diagnostics.GetDeviceListXml(false).Contains(">" + _file + "</extension>"))
       {
+        if (DateTime.Now > until)
+        {
+          return false;
+        }
         Thread.Sleep(20);
       }
+      return true;
     }
   }
 }
