@@ -41,7 +41,7 @@ namespace NetworkInfo.Tests
       Write(devices);
       Network network = _diagnostics.GetNetworkList().Single(n => n.Name == _adapter);
       _diagnostics.Start(_adapter);
-      WaitForDiscovery(_diagnostics);
+      Assert.True(WaitForDiscovery(_diagnostics));
       _diagnostics.BuildScanResults(network, DateTime.Now.Ticks);
       return network;
     }
@@ -110,7 +110,7 @@ namespace NetworkInfo.Tests
     {
       Write(Home());
       _diagnostics.Start(_adapter);
-      WaitForDiscovery(_diagnostics);
+      Assert.True(WaitForDiscovery(_diagnostics));
 
       XElement xml = XElement.Parse(_diagnostics.GetDeviceListXml(false));
 
