@@ -10,7 +10,7 @@ namespace ManagedDisco
 {
   public class ManagedDiscoLib : IDisposable
   {
-    public const string NetworkFileVariable = "MANAGEDDISCO_NETWORK";
+    private const string NetworkFileVariable = "MANAGEDDISCO_NETWORK";
 
     private readonly object _lock = new object();
     private Device[] _found = new Device[0];
