@@ -136,10 +136,12 @@ namespace NetworkInfo
 
       try
       {
-        // An adapter without an ipAddress element, or with a bad address, throws on Count and the
-        // catch turns the whole result into false.
+        // An adapter without an ipAddress element, or with a bad address, is passed over.
+        IPAddress ip;
         IEnumerable<XElement> adapters = from device_adapter in adapterXElement.Descendants("Adapter")
-                                         where IsInSameSubnet(device_adapter.Element("ipAddress").Value, address, subnetMask)
+                                         where (device_adapter.Element("ipAddress") != null)
+                                             && IPAddress.TryParse(device_adapter.Element("ipAddress").Value, out ip)
+                                             && address.IsInSameSubnet(ip, subnetMask)
                                          select device_adapter;
 
         if (adapters.Count() > 0)

@@ -84,7 +84,7 @@ namespace NetworkInfo
 
                 if (objectType.IsArray)
                 {
-                    object[] thisObjectList = (object[])reflectedObject;
+                    Array thisObjectList = (Array)reflectedObject;
                     // For an array of Device the wrapper element is "Device" plus the suffix, e.g.
                     // "DeviceList", and each entry is written as a "Device" element.
                     writer.WriteStartElement(objectType.Name.Replace("[]", "") + collectionSuffix);
@@ -98,7 +98,16 @@ namespace NetworkInfo
                         foreach (object objectEntry in thisObjectList)
                         {
                             writer.WriteStartElement(objectType.Name.Replace("[]", ""));
-                            ReflectToXml(objectEntry, writer, collectionSuffix, includeNullValues);
+                            // Entries that are value types or strings are written as text, as
+                            // such fields are below.
+                            if ((objectEntry != null) && (objectEntry.GetType().IsValueType || (objectEntry.GetType() == "".GetType())))
+                            {
+                                writer.WriteString(objectEntry.ToString());
+                            }
+                            else
+                            {
+                                ReflectToXml(objectEntry, writer, collectionSuffix, includeNullValues);
+                            }
                             writer.WriteEndElement();
                         }
                     }
@@ -201,10 +210,14 @@ namespace NetworkInfo
         public void Dispose()
         {
             // Both Start() and Start(adapterName) set _isStarted. Before any start, Dispose does
-            // not touch the discovery instance.
+            // not touch the discovery instance. Once disposed, the shared instance is dropped, so
+            // a second Dispose or the finalizer does not dispose it again and a later instance
+            // creates a new one.
             if ((_discovery != null) && (_isStarted))
             {
                 _discovery.Dispose();
+                _discovery = null;
+                _isStarted = false;
             }
         }
 
@@ -440,9 +453,9 @@ namespace NetworkInfo
             //
             // Remove duplicates from the Device list on the Device MAC address
             // There can be more than one networking card
-            // 
+            // A device without an identifier is a group of its own.
             var x = from dl in deviceList
-                    group dl by dl.UniqueIdentifier into grp
+                    group dl by (object)dl.UniqueIdentifier ?? dl into grp
                     select grp.OrderByDescending(g => g.TypePriority).First();
 
             deviceList = x.ToList<Device>();
@@ -580,8 +593,11 @@ namespace NetworkInfo
         {
             try
             {
-                int slowNetworkThreshold = 10000000;
-                int.TryParse(ConfigurationManager.AppSettings.Get("SlowNetworkThreshold"), out slowNetworkThreshold);
+                int slowNetworkThreshold;
+                if (!int.TryParse(ConfigurationManager.AppSettings.Get("SlowNetworkThreshold"), out slowNetworkThreshold))
+                {
+                    slowNetworkThreshold = 10000000;
+                }
 
                 // Only wired adapters with a known, positive bandwidth below the threshold count.
                 // A bandwidth of 0 is treated as unknown.
@@ -615,8 +631,11 @@ namespace NetworkInfo
         {
             try
             {
-                int wirelessSignalThreshold = 20;
-                int.TryParse(ConfigurationManager.AppSettings.Get("WirelessSignalThreshold"), out wirelessSignalThreshold);
+                int wirelessSignalThreshold;
+                if (!int.TryParse(ConfigurationManager.AppSettings.Get("WirelessSignalThreshold"), out wirelessSignalThreshold))
+                {
+                    wirelessSignalThreshold = 20;
+                }
 
                 // A signal strength of 0 is treated as unreported and never raises a warning. Only
                 // values from 1 up to the threshold minus one count.
@@ -912,6 +931,10 @@ namespace NetworkInfo
                             catch (Exception ex)
                             {
                                 logger.ErrorException("FilterLastResultByNetwork", ex);
+                                // A scan that cannot be compared is rejected like one that does
+                                // not match.
+                                retVal = null;
+                                storeFileName = GetMaxFileNamevalue(storage, storeFileName);
                             }
                         }
                     }

@@ -44,11 +44,11 @@ namespace NetworkInfo.Tests
     }
 
     [Fact]
-    public void IsInSameSubnetOfXmlIsFalseForAnAdapterWithoutAddress()
+    public void IsInSameSubnetOfXmlPassesOverAnAdapterWithoutAddress()
     {
       XElement xml = XElement.Parse("<Device><AdapterList><Adapter><ipAddress>192.168.1.2</ipAddress></Adapter><Adapter /></AdapterList></Device>");
 
-      Assert.False(IPAddressExtensions.IsInSameSubnet(xml, IPAddress.Parse("192.168.1.9"), Mask));
+      Assert.True(IPAddressExtensions.IsInSameSubnet(xml, IPAddress.Parse("192.168.1.9"), Mask));
     }
   }
 }

@@ -11,12 +11,18 @@ namespace NetworkInfo.Tests
 {
   /// <summary>
   /// The jobs of NetDiagnostics, as a caller runs them. Under the test runner the entry assembly
-  /// holds no resources, so each text is its key.
+  /// holds no resources, so each text is its key. Each test disposes what it started, as a caller
+  /// does, so that no finalizer drops the shared discovery under a later test.
   /// </summary>
-  public class NetDiagnosticsTests
+  public class NetDiagnosticsTests : IDisposable
   {
     private readonly NetDiagnostics _diagnostics = new NetDiagnostics(false);
     private readonly string _adapter = NewAdapterName();
+
+    public void Dispose()
+    {
+      _diagnostics.Dispose();
+    }
 
     private MD.Device Local(MD.Adapter adapter)
     {
@@ -99,10 +105,11 @@ namespace NetworkInfo.Tests
     {
       Write(Home());
 
-      NetDiagnostics diagnostics = new NetDiagnostics(true);
-
-      Assert.True(diagnostics.IsStarted);
-      Assert.True(WaitForDiscovery(diagnostics));
+      using (NetDiagnostics diagnostics = new NetDiagnostics(true))
+      {
+        Assert.True(diagnostics.IsStarted);
+        Assert.True(WaitForDiscovery(diagnostics));
+      }
     }
 
     [Fact]
