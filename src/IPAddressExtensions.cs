@@ -16,34 +16,34 @@ namespace NetworkInfo
 
     public static IPAddress GetBroadcastAddress(this IPAddress address, IPAddress subnetMask)
     {
-      byte[] ipAdressBytes = address.GetAddressBytes();
+      byte[] ipAddressBytes = address.GetAddressBytes();
       byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
-      if (ipAdressBytes.Length != subnetMaskBytes.Length)
+      if (ipAddressBytes.Length != subnetMaskBytes.Length)
         throw new ArgumentException(invalidFormatMessage);
 
-      byte[] broadcastAddress = new byte[ipAdressBytes.Length];
+      byte[] broadcastAddress = new byte[ipAddressBytes.Length];
       for (int i = 0; i < broadcastAddress.Length; i++)
       {
-        broadcastAddress[i] = (byte)(ipAdressBytes[i] | (subnetMaskBytes[i] ^ 255));
+        broadcastAddress[i] = (byte)(ipAddressBytes[i] | (subnetMaskBytes[i] ^ 255));
       }
       return new IPAddress(broadcastAddress);
     }
 
     public static IPAddress GetNetworkAddress(this IPAddress address, IPAddress subnetMask)
     {
-      byte[] ipAdressBytes = address.GetAddressBytes();
+      byte[] ipAddressBytes = address.GetAddressBytes();
       byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
       
-      if (ipAdressBytes.Length != subnetMaskBytes.Length)
+      if (ipAddressBytes.Length != subnetMaskBytes.Length)
         throw new ArgumentException(invalidFormatMessage);
 
-      byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-      for (int i = 0; i < broadcastAddress.Length; i++)
+      byte[] networkAddress = new byte[ipAddressBytes.Length];
+      for (int i = 0; i < networkAddress.Length; i++)
       {
-          broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+          networkAddress[i] = (byte)(ipAddressBytes[i] & (subnetMaskBytes[i]));
       }
-      return new IPAddress(broadcastAddress);
+      return new IPAddress(networkAddress);
     }
 
     public static bool IsInSameSubnet(this IPAddress address, IPAddress address2, IPAddress subnetMask)
