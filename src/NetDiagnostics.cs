@@ -400,26 +400,26 @@ namespace NetworkInfo
                     // must also be an internet device, share the subnet, or be the only device.
                     if ((selectedNetwork == null) || (device.discoveryAdapter.Equals(selectedNetwork.Name)))
                     {
-                        String isActive = "";
+                        String sameSubnetIPAddress = "";
 
                         if ((ipAddress != null) && (subnetMask != null))
                         {
                             // The non-empty string returned here marks the device as active on the
                             // selected subnet, and it is passed on to the Device constructor.
-                            isActive = device.adapterList.IsInSameSubnetIPAddress(ipAddress, subnetMask);
+                            sameSubnetIPAddress = device.adapterList.IsInSameSubnetIPAddress(ipAddress, subnetMask);
                         }
-                        if ((device.type == DeviceType.INTERNET) || (!String.IsNullOrEmpty(isActive) || (networkDevices.Length == 1)))
+                        if ((device.type == DeviceType.INTERNET) || (!String.IsNullOrEmpty(sameSubnetIPAddress) || (networkDevices.Length == 1)))
                         {
                             // A device that fails to convert is logged and skipped, so one bad
                             // entry does not lose the whole list.
                             try
                             {
-                                String _selectedNetworkIpAddress = null;
+                                String selectedNetworkIPAddress = null;
                                 if (selectedNetwork != null)
                                 {
-                                    _selectedNetworkIpAddress = selectedNetwork.IPAddress;
+                                    selectedNetworkIPAddress = selectedNetwork.IPAddress;
                                 }
-                                Device dl = new Device(device, isActive, _selectedNetworkIpAddress);
+                                Device dl = new Device(device, sameSubnetIPAddress, selectedNetworkIPAddress);
                                 deviceList.Add(dl);
                             }
                             catch (Exception ex)
@@ -539,13 +539,13 @@ namespace NetworkInfo
                 if (q.Count() > 0)
                 {
                     String device = "";
-                    foreach (Device avList in q)
+                    foreach (Device antiVirusDevice in q)
                     {
                         if (device.Length > 0)
                         {
                             device += ", ";
                         }
-                        device += avList.Name;
+                        device += antiVirusDevice.Name;
                     }
                     String name = ResourceExtension.GetResource("NotificationAntiVirus");
                     String description = String.Format(ResourceExtension.GetResource("NotificationAntiVirusResolution"), device);
@@ -609,13 +609,13 @@ namespace NetworkInfo
                 if (q.Count() > 0)
                 {
                     String device = "";
-                    foreach (Device adList in q)
+                    foreach (Device slowDevice in q)
                     {
                         if (device.Length > 0)
                         {
                             device += ", ";
                         }
-                        device += adList.Name;
+                        device += slowDevice.Name;
                     }
                     string name = ResourceExtension.GetResource("NotificationSlowNetwork");
                     string description = String.Format(ResourceExtension.GetResource("NotificationSlowNetworkResolution"), device);
@@ -675,13 +675,13 @@ namespace NetworkInfo
                 if (q.Count() > 0)
                 {
                     String device = "";
-                    foreach (Device typeList in q)
+                    foreach (Device oldRadioDevice in q)
                     {
                         if (device.Length > 0)
                         {
                             device += ", ";
                         }
-                        device += typeList.Name;
+                        device += oldRadioDevice.Name;
                     }
                     string name = ResourceExtension.GetResource("NotificationWIFIOld");
                     string description = String.Format(ResourceExtension.GetResource("NotificationWIFIOldResolution"), device);
@@ -876,7 +876,7 @@ namespace NetworkInfo
         /// none. Names that are not numeric are ignored. Example: with files 100, 200 and 300 and a
         /// bound of 250, the result is 200.
         /// </summary>
-        private Int64 GetMaxFileNamevalue(IsolatedStorageFile storage, Int64 maxDateTimeTicks)
+        private Int64 GetMaxFileNameValue(IsolatedStorageFile storage, Int64 maxDateTimeTicks)
         {
             Int64 retVal = 0;
             foreach (String storeFileName in storage.GetFileNames("*.xml"))
@@ -906,7 +906,7 @@ namespace NetworkInfo
                 {
                     using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
-                        Int64 storeFileName = GetMaxFileNamevalue(storage, maxDateTimeTicks);
+                        Int64 storeFileName = GetMaxFileNameValue(storage, maxDateTimeTicks);
 
                         // A file value of 0 means no earlier file remains, which ends the search.
                         while ((storeFileName > 0) && (retVal == null))
@@ -925,7 +925,7 @@ namespace NetworkInfo
                                     retVal = null;
                                     // The rejected file's own value becomes the new bound, so the
                                     // next pass looks only at older files.
-                                    storeFileName = GetMaxFileNamevalue(storage, storeFileName);
+                                    storeFileName = GetMaxFileNameValue(storage, storeFileName);
                                 }
                             }
                             catch (Exception ex)
@@ -934,7 +934,7 @@ namespace NetworkInfo
                                 // A scan that cannot be compared is rejected like one that does
                                 // not match.
                                 retVal = null;
-                                storeFileName = GetMaxFileNamevalue(storage, storeFileName);
+                                storeFileName = GetMaxFileNameValue(storage, storeFileName);
                             }
                         }
                     }
@@ -979,10 +979,10 @@ namespace NetworkInfo
                 Int64 storeFileName = 0;
                 foreach (String _storeFileName in storage.GetFileNames("*.xml"))
                 {
-                    Int64 fileNamevalue = Int64.Parse(_storeFileName.Replace(exportDataFileExtension, ""));
-                    if (fileNamevalue >= storeFileName)
+                    Int64 fileNameValue = Int64.Parse(_storeFileName.Replace(exportDataFileExtension, ""));
+                    if (fileNameValue >= storeFileName)
                     {
-                        storeFileName = fileNamevalue;
+                        storeFileName = fileNameValue;
                     }
                 }
                 if (storeFileName > 0)
