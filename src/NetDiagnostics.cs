@@ -31,9 +31,7 @@ namespace NetworkInfo
 
         public static string GetExecutingAssemblyPath()
         {
-            string retVal = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-
-            return retVal;
+            return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         }
 
         /// <summary>
@@ -448,17 +446,17 @@ namespace NetworkInfo
                     select dl.TypePriority = (int)t.Attribute("Priority");
             // ToList forces the query to run. Without it the priorities would never be assigned,
             // because LINQ is deferred.
-            var r = q.ToList();
+            q.ToList();
 
             //
             // Remove duplicates from the Device list on the Device MAC address
             // There can be more than one networking card
             // A device without an identifier is a group of its own.
-            var x = from dl in deviceList
-                    group dl by (object)dl.UniqueIdentifier ?? dl into grp
-                    select grp.OrderByDescending(g => g.TypePriority).First();
+            var uniqueDevices = from dl in deviceList
+                                group dl by (object)dl.UniqueIdentifier ?? dl into grp
+                                select grp.OrderByDescending(g => g.TypePriority).First();
 
-            deviceList = x.ToList<Device>();
+            deviceList = uniqueDevices.ToList();
 
             // The selected network is stored with the devices so that a saved result can later be
             // matched against the same network.
@@ -830,7 +828,7 @@ namespace NetworkInfo
             bool retVal = true;
             try
             {
-                Guid x = new Guid(value);
+                new Guid(value);
             }
             catch
             {
@@ -862,10 +860,8 @@ namespace NetworkInfo
                 {
                     XmlSerializer serializer =
                         new XmlSerializer(typeof(Result));
-                    // r refers to the same object as LastResult, so ResultId is set on the live
-                    // result as well as on the saved one.
-                    Result r = LastResult;
-                    r.ResultId = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    // ResultId is set on the live result as well as on the saved one.
+                    LastResult.ResultId = DateTime.Now.ToString("yyyyMMddHHmmss");
                     serializer.Serialize(fileStream, LastResult);
                 }
             }
@@ -962,8 +958,7 @@ namespace NetworkInfo
             {
                 XmlSerializer serializer =
                     new XmlSerializer(LastResult.GetType());
-                object o = serializer.Deserialize(fileStream);
-                return (Result)o;
+                return (Result)serializer.Deserialize(fileStream);
             }
         }
 
