@@ -13,12 +13,12 @@ namespace NetworkInfo
   /// </summary>
   public class Discovery : IDisposable
   {
+    static private Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
     /// <summary>
     /// Owns one ManagedDiscoLib for its whole lifetime; every method after Dispose uses that same
     /// instance.
     /// </summary>
-    static private Logger logger = NLog.LogManager.GetCurrentClassLogger();
-
     private ManagedDiscoLib _discoLib;
     /// <summary>
     /// Constructor creates an new ManagedDiscoLib object
